@@ -45,7 +45,7 @@ namespace CBProFirmwareUtils
                 return Assembly.Load(CBProFirmwareUtils.Properties.Resources.WPFToolkit);
             else if (args.Name.StartsWith("Newtonsoft"))
                 return Assembly.Load(CBProFirmwareUtils.Properties.Resources.Newtonsoft_Json);
-            else if (args.Name.StartsWith("Ionic"))
+            else if (args.Name.StartsWith("DotNetZip"))
                 return Assembly.Load(CBProFirmwareUtils.Properties.Resources.Ionic_Zip);
             return null;
         }
