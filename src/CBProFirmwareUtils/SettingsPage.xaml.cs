@@ -31,6 +31,7 @@ namespace CBProFirmwareUtils
                 // The box starts ticked when any of the three combination numbers is non-zero.
                 _masterComboChkBx.IsChecked = _model.Settings.MasterCombination.Sum() != 0;
                 _defaultLangCmbBx.ItemsSource = _model.FirmwareInfo.SupportedLanguages.Select(s => new System.Globalization.CultureInfo(s).NativeName).ToArray();
+                _defaultLangCmbBx.SelectedIndex = _model.Settings.DefaultLanguage;
 
                 _defaultProfCmbBx.DisplayMemberPath = "Name";
                 // Read the selection before the items are replaced, because a new ItemsSource
@@ -102,11 +103,28 @@ namespace CBProFirmwareUtils
             // new ones are assigned.
             System.Windows.Forms.Application.DoEvents();
 
-            _defaultLangCmbBx.ItemsSource = _model.FirmwareInfo.SupportedLanguages.Select(s => new System.Globalization.CultureInfo(s).NativeName).ToArray();
-            _defaultProfCmbBx.ItemsSource = _model.FirmwareInfo.BuiltInProfileNames.Concat(_model.Settings.Profiles.Select(p => p.Name)).ToArray();
+            // The setter fills every box again; with the old selection cleared, the default
+            // profile is picked by its stored slot.
+            Model = _model;
             _customProfsListBox.ItemsSource = _model.Settings.Profiles.Where(p => p.Editable).ToArray();
-            _masterComboChkBx.IsChecked = _model.Settings.MasterCombination.Sum() != 0;
-            this.DataContext = _model.Settings;
+        }
+
+        private void importSettingsBtn_Click(object sender, RoutedEventArgs e)
+        {
+            var openDialog = new System.Windows.Forms.OpenFileDialog();
+            openDialog.Filter = "BIN Files (*.bin)|*.bin";
+            if (openDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            {
+                byte[] firmwareBytes;
+                Ionic.Zip.ZipFile zipFolder;
+                CBProPackage.UnpackBin(System.IO.File.ReadAllBytes(openDialog.FileName), out firmwareBytes, out zipFolder);
+                // A BIN with no resource zip attached holds no settings to import.
+                if (zipFolder != null)
+                {
+                    _model.Settings.CopyFrom(CBProPackage.LoadSettings(zipFolder));
+                    RefreshFromModel();
+                }
+            }
         }
 
         private void masterComboChkBx_Unchecked(object sender, RoutedEventArgs e)
@@ -133,6 +151,15 @@ namespace CBProFirmwareUtils
         public Button ManageProfilesBtn
         {
             get { return _manageProfilesBtn;  }
+        }
+
+        private void defaultLangCmbBx_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            // Replacing the items clears the selection first; only a chosen language is stored.
+            if (_defaultLangCmbBx.SelectedIndex >= 0  &&  _model != null)
+            {
+                _model.Settings.DefaultLanguage = _defaultLangCmbBx.SelectedIndex;
+            }
         }
 
         private void defaultProfCmbBx_SelectionChanged(object sender, SelectionChangedEventArgs e)

@@ -220,7 +220,8 @@ namespace CBProFirmwareUtils
 
         private void Create()
         {
-            DoCreate();
+            if (CheckFirmwareExists())
+                DoCreate();
         }
 
         private bool CheckFirmwareExists()
@@ -296,9 +297,9 @@ namespace CBProFirmwareUtils
                     }
                     if (fa.HasFlag(FileAttributes.Hidden))
                     {
-                        // The attributes are re-read here, so clearing Hidden keeps the ReadOnly
-                        // change made just above.
-                        System.IO.File.SetAttributes(binFile, binFileInfo.Attributes & ~FileAttributes.Hidden);
+                        // The attributes are re-read here (FileInfo keeps the old ones), so clearing
+                        // Hidden keeps the ReadOnly change made just above.
+                        System.IO.File.SetAttributes(binFile, System.IO.File.GetAttributes(binFile) & ~FileAttributes.Hidden);
                     }
                 }
 
@@ -389,7 +390,6 @@ namespace CBProFirmwareUtils
                     break;
                 case WizardStep.EditProfiles:
                     _profilesPage.Model = _package;
-                    _finishBtnGrid.Visibility = Visibility.Collapsed;
                     _nextBtn.Content = "OK";
                     this.Width = 600;
                     this.Height = 700;
@@ -515,7 +515,7 @@ namespace CBProFirmwareUtils
                     }
                     if (fa.HasFlag(FileAttributes.Hidden))
                     {
-                        System.IO.File.SetAttributes(binFile, binFileInfo.Attributes & ~FileAttributes.Hidden);
+                        System.IO.File.SetAttributes(binFile, System.IO.File.GetAttributes(binFile) & ~FileAttributes.Hidden);
                     }
                 }
 
