@@ -1,4 +1,0 @@
-using System.Windows;
-
-// SimpleSelector's default style is in this assembly's Themes/Generic.xaml.
-[assembly: ThemeInfo(ResourceDictionaryLocation.None, ResourceDictionaryLocation.SourceAssembly)]
