@@ -24,6 +24,8 @@ namespace Xceed.Wpf.Toolkit
         public CheckListBox()
         {
             SelectionMode = SelectionMode.Multiple;
+            // Every item gets its container, so that all of them can be found and checked.
+            VirtualizingPanel.SetIsVirtualizing(this, false);
         }
 
         public event ItemSelectionChangedEventHandler ItemSelectionChanged
