@@ -73,7 +73,9 @@ namespace CBProFirmwareUtils
                 else if (e.Text == System.Globalization.NumberFormatInfo.CurrentInfo.NegativeSign)
                     e.Handled = !(TextBox.CaretIndex == 0 && !newTxt.Contains(System.Globalization.NumberFormatInfo.CurrentInfo.NegativeSign)) || Minimum >= 0;
                 else
-                    e.Handled = !System.Globalization.NumberFormatInfo.CurrentInfo.NativeDigits.Contains(e.Text);
+                    // The text is parsed as an integer, which takes Latin digits whatever digits
+                    // the culture has of its own.
+                    e.Handled = !System.Globalization.NumberFormatInfo.InvariantInfo.NativeDigits.Contains(e.Text);
             }
 
             base.OnPreviewTextInput(e);

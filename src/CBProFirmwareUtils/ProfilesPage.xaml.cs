@@ -32,8 +32,8 @@ namespace CBProFirmwareUtils
         private ObservableCollection<Profile> _leftProfiles;
         /// <summary>
         /// Every name already on the device side (built-in names, translated built-in names and
-        /// slot profiles), used only for the duplicate check before copying right; it is a plain
-        /// List because nothing binds to it.
+        /// slot profiles), used only for the duplicate checks before copying right and on a slot
+        /// profile's name; it is a plain List because nothing binds to it.
         /// </summary>
         private List<Profile> _rightProfiles;
         private Slot[] _slots;
@@ -588,8 +588,9 @@ namespace CBProFirmwareUtils
             if(profile == null)
                 return;
 
-            // Check to see if name is in use
-            if (_leftProfiles.Any(p => p != profile && p.Name == profile.Name))
+            // Check to see if name is in use on the profile's own side; the device side also holds
+            // the built-in names
+            if ((isLeftSide ? _leftProfiles : (IEnumerable<Profile>)_rightProfiles).Any(p => p != profile && p.Name == profile.Name))
             {
                 profile.Error = "A profile with this name already exists.";
                 return;

@@ -449,6 +449,7 @@ namespace CBProFirmwareUtils
         protected override void OnClosed(EventArgs e)
         {
             base.OnClosed(e);
+            _pollTimer.Stop();
 
             if (_nameRenderer != null)
             {

@@ -46,8 +46,8 @@ namespace Iconator
                         origImg.PixelFormat);
                 }
 
-                clone.Save(bmpOutPath, ImageFormat.Bmp);
-                clone.Dispose();
+                using (clone)
+                    clone.Save(bmpOutPath, ImageFormat.Bmp);
             }
         }
 

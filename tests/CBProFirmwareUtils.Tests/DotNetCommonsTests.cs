@@ -59,7 +59,7 @@ public class DuplicateNameFixerTests
 public class CollectionsTests
 {
     [Fact]
-    public void ObservableSet_RaisesAnEventForEachCall_AndReportsWhetherTheSetChanged()
+    public void ObservableSet_RaisesEventsOnlyForRealChanges_AndReportsWhetherTheSetChanged()
     {
         var set = new ObservableSet<string>();
         var events = new List<string>();
@@ -74,7 +74,7 @@ public class CollectionsTests
         set.Clear();
         Assert.True(set.Add("b"));
 
-        Assert.Equal(new[] { "+a", "+a", "+b", "-x", "-a", "-b", "+b" }, events);
+        Assert.Equal(new[] { "+a", "+b", "-a", "-b", "+b" }, events);
     }
 
     [Fact]

@@ -41,21 +41,25 @@ public class FailSafeLoggerTests : IDisposable
     }
 
     [Fact]
-    public void TryDeleteOlderLogs_KeepsTheNewestBesideTodaysLog()
+    public void TryDeleteOlderLogs_KeepsTheNewestBesideTodaysLog_AndOtherFiles()
     {
         var logger = new FailSafeLogger();
         logger.Log("today");
         var folder = Directory.GetDirectories(_dataHome).Single();
         for (int day = 1; day <= 4; day++)
         {
-            var old = Path.Combine(folder, "old" + day + ".txt");
-            File.WriteAllText(old, "");
-            File.SetLastWriteTime(old, DateTime.Now.AddDays(-day));
+            // A day's log and a file of some other kind, both as old as that day.
+            foreach (var name in new[] { DateTime.Now.AddDays(-day).ToString("yyyyMMdd") + ".txt", "other" + day + ".txt" })
+            {
+                File.WriteAllText(Path.Combine(folder, name), "");
+                File.SetLastWriteTime(Path.Combine(folder, name), DateTime.Now.AddDays(-day));
+            }
         }
 
         logger.TryDeleteOlderLogs(2);
 
-        var kept = Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(n => n).ToArray();
-        Assert.Equal(new[] { DateTime.Now.ToString("yyyyMMdd") + ".txt", "old1.txt", "old2.txt" }, kept);
+        var kept = Directory.GetFiles(folder).Select(Path.GetFileName).Where(n => !n.StartsWith("other")).OrderBy(n => n).ToArray();
+        Assert.Equal(new[] { -2, -1, 0 }.Select(d => DateTime.Now.AddDays(d).ToString("yyyyMMdd") + ".txt"), kept);
+        Assert.Equal(4, Directory.GetFiles(folder, "other*").Length);
     }
 }

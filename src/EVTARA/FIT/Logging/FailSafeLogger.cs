@@ -56,7 +56,9 @@ namespace EVTARA.FIT.Logging
             {
                 if (!string.IsNullOrEmpty(_folder) && Directory.Exists(_folder))
                 {
-                    var files = Directory.GetFiles(_folder);
+                    // Only daily logs (YyyyMmDd.txt, or YyyyMmDd_N.txt) count and are deleted; other
+                    // files in the folder stay.
+                    var files = Directory.GetFiles(_folder).Where(s => System.Text.RegularExpressions.Regex.IsMatch(Path.GetFileName(s), @"^\d{8}(_\d)?\.txt$")).ToArray();
                     if (files.Length > maxFilesToKeep)
                     {
                         // The current log file is excluded, then files are sorted newest first,

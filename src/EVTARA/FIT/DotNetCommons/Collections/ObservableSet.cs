@@ -11,8 +11,8 @@ namespace EVTARA.FIT.DotNetCommons.Collections
         public override bool Add(T item)
         {
             var result = base.Add(item);
-            // Raised even when base.Add returns false for a duplicate.
-            if (ItemAdded != null)
+            // Raised only when the item was not already in the set.
+            if (result && ItemAdded != null)
             {
                 ItemAdded(this, new SetChangedEventArgs<T>(item, SetChangeType.ItemAdded));
             }
@@ -22,8 +22,8 @@ namespace EVTARA.FIT.DotNetCommons.Collections
         public override bool Remove(T item)
         {
             bool result = base.Remove(item);
-            // Raised even when the item was not in the set.
-            if (ItemRemoved != null)
+            // Raised only when the item was in the set.
+            if (result && ItemRemoved != null)
             {
                 ItemRemoved(this, new SetChangedEventArgs<T>(item, SetChangeType.ItemRemoved));
             }

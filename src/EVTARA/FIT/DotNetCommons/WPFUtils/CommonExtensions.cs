@@ -390,13 +390,14 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
         {
             if (Range != null)
             {
-                // Range has the form "min-max", e.g. "0-100". Empty parts are dropped, so a
-                // negative bound such as "-5-5" splits into "5" and "5".
-                String[] vals = Range.Split(new char[] { '-' }, StringSplitOptions.RemoveEmptyEntries);
+                // Range has the form "min-max", e.g. "0-100" or "-5-5": the separator is the first
+                // '-' after the first character, so a minus sign on either bound stays.
+                String range = Range.Trim();
+                int separator = range.IndexOf('-', 1);
                 // Parsed with the current culture, and this overwrites Min and Max on every call
                 // whenever Range is set.
-                Min = double.Parse(vals[0].Trim());
-                Max = double.Parse(vals[1].Trim());
+                Min = double.Parse(range.Substring(0, separator).Trim());
+                Max = double.Parse(range.Substring(separator + 1).Trim());
             }
 
             // The value must be a boxed double; an int or a string fails the cast. Clamping order:
