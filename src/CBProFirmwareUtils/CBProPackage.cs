@@ -149,13 +149,13 @@ namespace CBProFirmwareUtils
             {
                 var prof = _settings.Profiles[i];
                 // Bitmap files are numbered from one: slot index 0 is written as custom1.bmp.
-                int iSP = prof.SlotIndex + 1;
+                int slotNumber = prof.SlotIndex + 1;
 
-                byte[] bytPNG, bytBMP;
-                NameRenderer.RenderName(prof.Name, iSP, out bytPNG, out bytBMP);
+                byte[] numberedBitmap, unnumberedBitmap;
+                NameRenderer.RenderName(prof.Name, slotNumber, out numberedBitmap, out unnumberedBitmap);
 
-                string strBmp = Path.Combine(strLangSpecDir, "!langspec", "custom" + iSP + ".bmp");
-                File.WriteAllBytes(strBmp, bytBMP);
+                string strBmp = Path.Combine(strLangSpecDir, "!langspec", "custom" + slotNumber + ".bmp");
+                File.WriteAllBytes(strBmp, unnumberedBitmap);
                 // Crops the bitmap in place, overwriting the file just written.
                 CBProImageCropper.AutoCropImage(strBmp, strBmp);
             }
@@ -177,8 +177,8 @@ namespace CBProFirmwareUtils
             MiscUtils.DeleteDirectory(strLangSpecDir);
 
             // write bin file
-            string strTabBin = Path.Combine(drive.RootDirectory.FullName, "Zalronex", "CBPRO.BIN");
-            CBProPackage.PackBin(Properties.Resources.Firmware, _resourcesDir, strTabBin);
+            string binFile = Path.Combine(drive.RootDirectory.FullName, "Zalronex", "CBPRO.BIN");
+            CBProPackage.PackBin(Properties.Resources.Firmware, _resourcesDir, binFile);
         }
 
 
