@@ -36,9 +36,9 @@ namespace CBProFirmwareUtils {
                 _invertYAxis = value;
             }
         }
-        public void RenderName(string name, int slotNumber, out byte[] numberdBitmap, out byte[] unnumberedBitmap) {
+        public void RenderName(string name, int slotNumber, out byte[] numberedBitmap, out byte[] unnumberedBitmap) {
             Tuple<byte[], byte[]> result = _RenderName(name, slotNumber);
-            numberdBitmap = result.Item1;
+            numberedBitmap = result.Item1;
             unnumberedBitmap = result.Item2;
         }
         /// <summary>
@@ -54,12 +54,12 @@ namespace CBProFirmwareUtils {
             } else {
                 _nameLabel.Text = name;
                 if (_RightToLeftRegex.IsMatch(name)) {
-                    _nameBorder2.HorizontalAlignment = System.Windows.HorizontalAlignment.Right;
+                    _nameAlignmentBorder.HorizontalAlignment = System.Windows.HorizontalAlignment.Right;
                     // Right-to-left names need the full fixed width so right alignment has room;
                     // others shrink to their content.
                     _rootElement.Width = _rootElement.MaxWidth;
                 } else {
-                    _nameBorder2.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
+                    _nameAlignmentBorder.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
                     _rootElement.Width = double.NaN;
                 }
                 _slotLabel.Text = EVTARA.FIT.DotNetCommons.MiscUtils.ToInvariantString(slotNumber);
