@@ -19,8 +19,7 @@ namespace CBProFirmwareUtils
                 if (property != null)
                 {
                     // Only a setter counts; a property with no setter at all stays read-only.
-                    var hasPrivateSetter = property.GetSetMethod(true) != null;
-                    prop.Writable = hasPrivateSetter;
+                    prop.Writable = property.GetSetMethod(true) != null;
                 }
             }
             return prop;
