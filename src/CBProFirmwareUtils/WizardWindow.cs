@@ -68,7 +68,7 @@ namespace CBProFirmwareUtils
 
             // UI info
             _firmwareVerLabel.Text = _package.FirmwareInfo.Version.ToString();
-            _toolVerRun.Text = "v " + (GetType().Assembly.GetName().Version.ToString(3));
+            _toolVerRun.Text = "v " + GetType().Assembly.GetName().Version.ToString(3);
         }
 
         #endregion
@@ -82,18 +82,18 @@ namespace CBProFirmwareUtils
                 DriveInfo.GetDrives()
                 .Where(d => d.IsReady && d.DriveFormat == "FAT32")
                 .ToArray();
-            bool varsChanged = false;
+            bool drivesChanged = false;
 
             // First, quick check to see if it's an obvious change
             if (availableDrives.Length != _availableDrives.Length)
             {
-                varsChanged = true;
+                drivesChanged = true;
             }
             else
             {
                 // Names are sorted before joining so that the same drives reported in a different
                 // order do not count as a change.
-                var previewInfos = string.Join(",",
+                var newInfos = string.Join(",",
                     availableDrives
                     .Select(d => d.Name)
                     .OrderBy(s => s)
@@ -103,11 +103,11 @@ namespace CBProFirmwareUtils
                     .Select(d => d.Name)
                     .OrderBy(s => s)
                     .ToArray());
-                varsChanged = previewInfos != oldInfos;
+                drivesChanged = newInfos != oldInfos;
             }
 
             // Next, if changed, switch to UI thread for the real check
-            if (varsChanged)
+            if (drivesChanged)
             {
                 // This runs on a timer thread, so the combo box is updated through the Dispatcher
                 // instead of here.
@@ -216,7 +216,7 @@ namespace CBProFirmwareUtils
             }
         }
 
-        #region Iconator
+        #region Create
 
         private void Create()
         {
@@ -247,7 +247,7 @@ namespace CBProFirmwareUtils
             {
                 if (App.Logger != null)
                 {
-                    App.Logger.Log("CheckZalronexFolder exception:\r\n" + ex.ToString());
+                    App.Logger.Log("CheckFirmwareExists exception:\r\n" + ex.ToString());
                 }
                 System.Windows.MessageBox.Show(
                     "Error accessing the flash drive. Check that it is available and try again",
@@ -336,7 +336,7 @@ namespace CBProFirmwareUtils
                     // The step can be set from the worker thread after a write, so the UI update
                     // is marshalled to the Dispatcher.
                     if (!this.Dispatcher.CheckAccess())
-                        this.Dispatcher.Invoke((System.Action)OnCurrentStepChanged);
+                        this.Dispatcher.Invoke(OnCurrentStepChanged);
                     else
                         OnCurrentStepChanged();
                 }
