@@ -182,17 +182,17 @@ namespace CBProFirmwareUtils
         public bool ValidateProfileNames()
         {
 
-            var x = _leftProfiles.FirstOrDefault(p => p.HasError);
-            if (x != null)
+            var leftProfile = _leftProfiles.FirstOrDefault(p => p.HasError);
+            if (leftProfile != null)
             {
-                EditingProfile = x;
+                EditingProfile = leftProfile;
                 return false;
             }
 
-            var y = _slots.FirstOrDefault(s => s.Profile != null && s.Profile.HasError);
-            if (y != null)
+            var slot = _slots.FirstOrDefault(s => s.Profile != null && s.Profile.HasError);
+            if (slot != null)
             {
-                EditingProfile = y.Profile;
+                EditingProfile = slot.Profile;
                 return false;
             }
 

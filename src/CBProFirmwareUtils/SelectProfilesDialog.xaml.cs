@@ -96,14 +96,14 @@ namespace CBProFirmwareUtils
         private void UpdateChkBxState()
         {
             _queuedUpdateChkBxState = false;
-            var LBI = _listBox.VisualChildren().OfType<SelectorItem>().ToList();
+            var items = _listBox.VisualChildren().OfType<SelectorItem>().ToList();
             // With no item containers the box is left as it is.
-            if (LBI.Count == 0) return;
-            int numSelected = LBI.Where(x => x.IsSelected).Count();
+            if (items.Count == 0) return;
+            int numSelected = items.Where(x => x.IsSelected).Count();
             // Setting the box here must not re-run select-all over the items. Some but not all
             // selected gives null, shown as indeterminate.
             _ignoreChkBoxCheckedEvent = true;
-            if (numSelected == LBI.Count) { _selectAllChkBx.IsChecked = true; }
+            if (numSelected == items.Count) { _selectAllChkBx.IsChecked = true; }
             else if (numSelected == 0) { _selectAllChkBx.IsChecked = false; }
             else { _selectAllChkBx.IsChecked = null; }
             _ignoreChkBoxCheckedEvent = false;

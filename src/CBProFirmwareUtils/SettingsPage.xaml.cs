@@ -40,10 +40,10 @@ namespace CBProFirmwareUtils
 
                 // Built-in profiles take slots 0..n-1. Custom profiles follow them, shifted by the
                 // built-in count. With 3 built-in names, custom slot 0 becomes 3.
-                var AllProfiles = new List<Profile>();
+                var allProfiles = new List<Profile>();
                 for (int i = 0; i < _model.FirmwareInfo.BuiltInProfileNames.Count; ++i)
                 {
-                    AllProfiles.Add(new Profile()
+                    allProfiles.Add(new Profile()
                     {
                         Name = _model.FirmwareInfo.BuiltInProfileNames[i],
                         SlotIndex = i,
@@ -51,7 +51,7 @@ namespace CBProFirmwareUtils
                 }
                 foreach (var profile in _model.Settings.Profiles)
                 {
-                    AllProfiles.Add(new Profile()
+                    allProfiles.Add(new Profile()
                         {
                             Name = profile.Name,
                             SlotIndex = profile.SlotIndex + _model.FirmwareInfo.BuiltInProfileNames.Count,
@@ -61,7 +61,7 @@ namespace CBProFirmwareUtils
 
                 // This can raise SelectionChanged with no selected item. The handler ignores that,
                 // so DefaultProfile keeps its value until a profile is chosen below.
-                _defaultProfCmbBx.ItemsSource = AllProfiles;
+                _defaultProfCmbBx.ItemsSource = allProfiles;
 
                 // Keep the user's choice by name across model changes. Otherwise use the stored
                 // DefaultProfile slot, then the first entry. This needs at least one profile in
@@ -69,15 +69,15 @@ namespace CBProFirmwareUtils
                 Profile selectedItem = null;
                 if (previousProfile != null)
                 {
-                    selectedItem = AllProfiles.FirstOrDefault(p => p.Name == previousProfile.Name);
+                    selectedItem = allProfiles.FirstOrDefault(p => p.Name == previousProfile.Name);
                 }
                 if (selectedItem == null)
                 {
-                    selectedItem = AllProfiles.FirstOrDefault(p => p.SlotIndex == _model.Settings.DefaultProfile);
+                    selectedItem = allProfiles.FirstOrDefault(p => p.SlotIndex == _model.Settings.DefaultProfile);
                 }
                 if (selectedItem == null)
                 {
-                    selectedItem = AllProfiles[0];
+                    selectedItem = allProfiles[0];
                 }
                 _defaultProfCmbBx.SelectedItem = selectedItem;
 
