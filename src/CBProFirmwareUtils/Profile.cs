@@ -5,7 +5,7 @@ namespace CBProFirmwareUtils
 {
     public class Profile : INotifyPropertyChanged, IDataErrorInfo
     {
-        string _customName;
+        string _name;
 
         public event PropertyChangedEventHandler PropertyChanged;
         void NotifyPropertyChanged(string propertyName)
@@ -36,14 +36,14 @@ namespace CBProFirmwareUtils
         {
             get
             {
-                return _customName;
+                return _name;
             }
 
             set
             {
-                if (_customName != value)
+                if (_name != value)
                 {
-                    _customName = value;
+                    _name = value;
                     NotifyPropertyChanged("Name");
                 }
             }

@@ -24,8 +24,8 @@ namespace CBProFirmwareUtils {
         /// replaced; src must be non-null with at least three entries.
         /// </summary>
         public void CopyFrom(Settings src) {
-            for (int a = 0; a < 3; a++) {
-                MasterCombination[a] = src.MasterCombination[a];
+            for (int i = 0; i < 3; i++) {
+                MasterCombination[i] = src.MasterCombination[i];
             }
             DefaultLanguage = src.DefaultLanguage;
             DefaultProfile = src.DefaultProfile;
