@@ -56,7 +56,7 @@ namespace CBProFirmwareUtils
 
         private void Application_DispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
         {
-            Logger.Log("Unhanded Exception:\r\n" + e.Exception.ToString());
+            Logger.Log("Unhandled Exception:\r\n" + e.Exception.ToString());
             // Marking it handled keeps the application running after the error is shown.
             e.Handled = true;
             MessageBox.Show("Unexpected Error:\r\n" + e.Exception.Message, "", MessageBoxButton.OK, MessageBoxImage.Error);

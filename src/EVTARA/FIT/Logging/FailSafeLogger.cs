@@ -93,7 +93,7 @@ namespace EVTARA.FIT.Logging
                 var procName = Process.GetCurrentProcess().ProcessName;
                 if (!string.IsNullOrEmpty(procName))
                 {
-                    // This hack if to handle when the dev environment is running in the IDE
+                    // This hack is to handle when the dev environment is running in the IDE
                     procName = procName.Split(new[] { '.' }, StringSplitOptions.RemoveEmptyEntries).First();
 
                     // Strip invalid characters from folder name
@@ -136,9 +136,9 @@ namespace EVTARA.FIT.Logging
             {
                 DateTime now = DateTime.Now;
                 // File name is the current date
-                string dateTimeFolderNameBase = string.Format("{0:D4}{1:D2}{2:D2}", now.Year, now.Month, now.Day);
-                string dateTimeFolderNameTest = Path.Combine(folder, dateTimeFolderNameBase);
-                string fullFileNameTest = dateTimeFolderNameTest + ".txt";
+                string dateFileName = string.Format("{0:D4}{1:D2}{2:D2}", now.Year, now.Month, now.Day);
+                string dateFilePath = Path.Combine(folder, dateFileName);
+                string fullFileNameTest = dateFilePath + ".txt";
                 var locked = IsFileLocked(fullFileNameTest);
 
                 // Search for a unique name, or give up
@@ -147,7 +147,7 @@ namespace EVTARA.FIT.Logging
                 // before giving up with null.
                 while (locked && fileIndex < 5)
                 {
-                    fullFileNameTest = dateTimeFolderNameTest + "_" + fileIndex.ToString() + ".txt";
+                    fullFileNameTest = dateFilePath + "_" + fileIndex.ToString() + ".txt";
                     fileIndex++;
                     locked = IsFileLocked(fullFileNameTest);
                 }
