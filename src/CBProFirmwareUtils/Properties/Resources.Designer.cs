@@ -71,8 +71,10 @@ namespace CBProFirmwareUtils.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to 9.1.61.1
-        ///4.2 TB.
+        ///   Looks up a localized string similar to {
+        ///  &quot;Version&quot;: &quot;1.2&quot;,
+        ///  &quot;SupportedLanguages&quot;: [ &quot;en&quot;, &quot;de&quot;, &quot;fr&quot;, &quot;es&quot; ],
+        ///  [rest of string was truncated]&quot;;.
         /// </summary>
         internal static string FirmwareInfo {
             get {
@@ -101,21 +103,10 @@ namespace CBProFirmwareUtils.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to &lt;?xml version=&quot;1.0&quot; encoding=&quot;utf-8&quot;?&gt;
-        ///&lt;ProfilesPreset xmlns:xsi=&quot;http://www.w3.org/2001/XMLSchema-instance&quot; xmlns:xsd=&quot;http://www.w3.org/2001/XMLSchema&quot;&gt;
-        ///  &lt;Profile name=&quot;RST&quot;&gt;
-        ///    &lt;TimeAxisMaxLog&gt;5400&lt;/TimeAxisMaxLog&gt;
-        ///    &lt;CircularVoltageMaxLog&gt;-50&lt;/CircularVoltageMaxLog&gt;
-        ///    &lt;FlatVoltageMaxLog&gt;65&lt;/FlatVoltageMaxLog&gt;
-        ///    &lt;GasBoostDelaySec&gt;3600&lt;/GasBoostDelaySec&gt;
-        ///    &lt;GasBoostDurationSec&gt;180&lt;/GasBoostDurationSec&gt;
-        ///    &lt;ClntOffVoltageLog&gt;276&lt;/ClntOffVoltageLog&gt;
-        ///    &lt;FlatVfCutoffLog&gt;5&lt;/FlatVfCutoffLog&gt;
-        ///    &lt;CircularVfCutoffLog&gt;0&lt;/CircularVfCutoffLog&gt;
-        ///    &lt;CircularRefillThreshLog&gt;-950&lt;/CircularRefillThreshLog&gt;
-        ///    &lt;CircularDrawThreshLog&gt;-950&lt;/CircularDrawThreshLog&gt;
-        ///    &lt;FilterBakInLog&gt;0&lt;/FilterBakInLog&gt;
-        ///    &lt;FilterBak [rest of string was truncated]&quot;;.
+        ///   Looks up a localized string similar to {
+        ///  &quot;schema&quot;: &quot;1.0&quot;,
+        ///  &quot;Profiles&quot;: [
+        ///  [rest of string was truncated]&quot;;.
         /// </summary>
         internal static string PresetProfiles {
             get {
