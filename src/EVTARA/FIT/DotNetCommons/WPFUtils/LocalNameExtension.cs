@@ -30,8 +30,6 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
             return binding.ProvideValue(serviceProvider);
         }
 
-        private String elementName;
-        private String bindingPath;
         private Binding binding;
     }
 }
